@@ -57,5 +57,37 @@ namespace Link_AutoStart.Tests
             Assert.Contains("Неверный ввод. Пожалуйста, введите число от 1 до 6.", output);
             Assert.Equal(2, output.Split("Выберите действие:").Length - 1);
         }
+
+        [Fact]
+        public void MenuThreeSchedulesTheBatAtLogon()
+        {
+            string output = Run("3\n6\n");
+
+            Assert.Contains("Автозапуск настроен.", output);
+            Assert.Equal("Action: \"" + ExeDir + "/bin\\64bit\\OBS (StreamKit) Autostart.bat\"\n"
+                + "Schedule: ONLOGON\nRunLevel: LIMITED\n", Task());
+        }
+
+        [Fact]
+        public void MenuFourSetsHighestRunLevelAndMenuThreeDropsIt()
+        {
+            Run("4\n6\n");
+            Assert.Contains("RunLevel: HIGHEST", Task());
+
+            Run("3\n6\n");
+            Assert.Contains("RunLevel: LIMITED", Task());
+        }
+
+        [Fact]
+        public void MenuFiveRemovesTheTask()
+        {
+            Run("3\n6\n");
+            Assert.True(File.Exists(Path.Combine(tasksDir, TaskName)));
+
+            string output = Run("5\n6\n");
+
+            Assert.Contains("Автозапуск удалён.", output);
+            Assert.False(File.Exists(Path.Combine(tasksDir, TaskName)));
+        }
     }
 }
