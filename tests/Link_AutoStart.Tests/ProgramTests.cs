@@ -47,7 +47,9 @@ namespace Link_AutoStart.Tests
             return output.Result;
         }
 
-        string Task() => File.ReadAllText(Path.Combine(tasksDir, TaskName));
+        string TaskFile => Path.Combine(tasksDir, TaskName);
+
+        string Task() => File.ReadAllText(TaskFile);
 
         [Fact]
         public void InvalidChoiceShowsErrorAndMenuAgainThenSixExits()
@@ -82,12 +84,12 @@ namespace Link_AutoStart.Tests
         public void MenuFiveRemovesTheTask()
         {
             Run("3\n6\n");
-            Assert.True(File.Exists(Path.Combine(tasksDir, TaskName)));
+            Assert.True(File.Exists(TaskFile));
 
             string output = Run("5\n6\n");
 
             Assert.Contains("Автозапуск удалён.", output);
-            Assert.False(File.Exists(Path.Combine(tasksDir, TaskName)));
+            Assert.False(File.Exists(TaskFile));
         }
     }
 }
