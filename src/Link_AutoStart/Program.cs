@@ -181,10 +181,10 @@ namespace Link_AutoStart
             if (asAdmin)
                 args += " /RL HIGHEST";
 
-            // The exit code of schtasks is not checked, so the success message prints even when
-            // task creation fails.
-            RunCmd("schtasks", args);
-            Console.WriteLine("Автозапуск настроен.");
+            // The success message prints only when schtasks exits with code 0.
+            Console.WriteLine(RunCmd("schtasks", args)
+                ? "Автозапуск настроен."
+                : "Не удалось настроить автозапуск.");
             Pause();
         }
 
@@ -198,12 +198,13 @@ namespace Link_AutoStart
             string batName = "OBS (StreamKit) Autostart.bat";
             // The name must match the one used in SetupAutostart; /F suppresses the confirmation
             // prompt.
-            RunCmd("schtasks", $"/Delete /TN \"{batName}\" /F");
-            Console.WriteLine("Автозапуск удалён.");
+            Console.WriteLine(RunCmd("schtasks", $"/Delete /TN \"{batName}\" /F")
+                ? "Автозапуск удалён."
+                : "Не удалось удалить автозапуск.");
             Pause();
         }
 
-        static void RunCmd(string exe, string args)
+        static bool RunCmd(string exe, string args)
         {
             var psi = new ProcessStartInfo(exe, args)
             {
@@ -212,9 +213,16 @@ namespace Link_AutoStart
                 RedirectStandardOutput = true,
                 RedirectStandardError = true
             };
-            // Output is redirected but never read; WaitForExit blocks until schtasks ends.
-            var p = Process.Start(psi);
-            p.WaitForExit();
+            // The error output is read to its end and shown when schtasks fails; WaitForExit
+            // blocks until schtasks ends.
+            using (var p = Process.Start(psi))
+            {
+                string error = p.StandardError.ReadToEnd();
+                p.WaitForExit();
+                if (p.ExitCode != 0)
+                    Console.Write(error);
+                return p.ExitCode == 0;
+            }
         }
 
         static void Pause()

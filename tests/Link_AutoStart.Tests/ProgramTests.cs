@@ -20,6 +20,7 @@ namespace Link_AutoStart.Tests
         {
             if (Directory.Exists(tasksDir))
                 Directory.Delete(tasksDir, true);
+            File.Delete(tasksDir);
         }
 
         string Run(string input)
@@ -68,6 +69,15 @@ namespace Link_AutoStart.Tests
             Assert.Contains("Автозапуск настроен.", output);
             Assert.Equal("Action: \"" + ExeDir + "/bin\\64bit\\OBS (StreamKit) Autostart.bat\"\n"
                 + "Schedule: ONLOGON\nRunLevel: LIMITED\n", Task());
+
+            // A file where the task folder should be makes schtasks fail.
+            Directory.Delete(tasksDir, true);
+            File.WriteAllText(tasksDir, "");
+
+            output = Run("3\n6\n");
+
+            Assert.Contains("Не удалось настроить автозапуск.", output);
+            Assert.DoesNotContain("Автозапуск настроен.", output);
         }
 
         [Fact]
@@ -90,6 +100,11 @@ namespace Link_AutoStart.Tests
 
             Assert.Contains("Автозапуск удалён.", output);
             Assert.False(File.Exists(TaskFile));
+
+            output = Run("5\n6\n");
+
+            Assert.Contains("Не удалось удалить автозапуск.", output);
+            Assert.DoesNotContain("Автозапуск удалён.", output);
         }
     }
 }
