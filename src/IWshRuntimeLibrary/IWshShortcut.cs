@@ -1,14 +1,8 @@
 namespace IWshRuntimeLibrary
 {
-    using System;
-    using System.Diagnostics.CodeAnalysis;
-    using System.Diagnostics.Contracts;
     using System.Reflection;
-    using System.Runtime;
     using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
-    using System.Runtime.Versioning;
-    using System.Security;
 
     /// <summary>
     /// TypeIdentifier makes this a local equivalent of the Windows Script Host interface, matched
